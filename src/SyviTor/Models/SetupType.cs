@@ -1,0 +1,4 @@
+namespace SyviTor.Models
+{
+    public enum SetupType { Ïnstall, Oppgradering}
+}
