@@ -262,7 +262,7 @@ namespace SyviTor
                 // Ikke ta med root
                 if (app.Path.Substring(1) != "")
                 {
-                    string appPath = String.Format("{0}\\{1}", rootPath, app.Path.Substring(1));
+                    string appPath = Path.Combine(rootPath, app.Path.Substring(1));
                     var timeregPath = Path.Combine(appPath, "bin", "Melrefen_TimeReg.dll");
                     // Er det en timereg app
                     string path = Path.Combine(appPath, "bin", "MelrefenUte.dll");
