@@ -23,6 +23,7 @@ namespace SyviTor
         /// <summary>
         /// Main
         /// </summary>
+        [STAThread]
         private static void Main()
         {
             AppDomain.CurrentDomain.AssemblyResolve += new ResolveEventHandler(FindAssembly);
@@ -61,7 +62,6 @@ namespace SyviTor
             }
         }
 
-        [STAThread]
         private static void StartWindowsApp()
         {
             Application.EnableVisualStyles();

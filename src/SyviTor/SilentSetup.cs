@@ -54,7 +54,7 @@ namespace SyviTor
                         iis.AddApplication(this.IISWebSite, this.AppName, this.WebApplicationPath, this.IISApplicationPool);
                         iis.SetAppSettings(this.IISWebSite, this.AppName,
                             new MelrefenUteSettings(
-                                  string.Format("http://{0}", this.ServerAddress) + ":" + this.LogoutDelay
+                                  string.Format("http://{0}", this.ServerAddress) + ":" + this.ServerPort
                                , this.ServerAddress + ":" + this.ServerPort
                                , 3
                                , false

@@ -149,7 +149,7 @@ namespace SyviTor.Tests
             Assert.Equal(new Version(3, 2, 0, 0), DllVersion("MinWebApp"));
             Assert.True(Directory.Exists(Path.Combine(App("MinWebApp"), "Upload")));
             Assert.Equal("MelrefenAppPool", AppPool("MinWebApp"));
-            var settings = new[] { "http://melrefen.local:45", "melrefen.local:1640", "3", "0", "0", "45", "45" };
+            var settings = new[] { "http://melrefen.local:1640", "melrefen.local:1640", "3", "0", "0", "45", "45" };
             Assert.Equal(settings, Settings("MinWebApp"));
 
             var appHostBefore = File.ReadAllText(appHost);
