@@ -30,7 +30,7 @@ namespace SyviTor
         /// <returns>Streng array</returns>
         public string[] GetWebsites()
         {
-            return srvManager.Sites.Select(l => { return l.Name; }).ToArray();
+            return srvManager.Sites.Select(l => l.Name).ToArray();
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace SyviTor
         /// <returns>Streng array</returns>
         public string[] GetApplicationPools()
         {
-            return srvManager.ApplicationPools.Select(l => { return l.Name; }).ToArray();
+            return srvManager.ApplicationPools.Select(l => l.Name).ToArray();
         }
 
         /// <summary>

@@ -155,7 +155,7 @@ namespace SyviTor
             foreach (string o in param)
             {
                 string val = o.Replace("%", " ");
-                switch ((o.Substring(0, 2)))
+                switch (o.Substring(0, 2))
                 {
                     case "-i":
                         this.setupType = SetupType.Ïnstall;

@@ -73,7 +73,6 @@ namespace SyviTor
                 FileSystemRights systemRights = FileSystemRights.Write;
                 InheritanceFlags inheritanceFlags = InheritanceFlags.None;
                 bool isSet = false;
-                inheritanceFlags = InheritanceFlags.None;
                 FileSystemAccessRule accessRule = new FileSystemAccessRule(
                 accountName, systemRights, inheritanceFlags,
                 PropagationFlags.NoPropagateInherit, AccessControlType.Allow);

@@ -15,8 +15,8 @@ namespace SyviTor.Models
             this.MelrefenServerUrl = _melrefenServer;
             this.MelrefenTCPServer = _Tcpserver;
             this.PassordLengde = _passordlen.ToString();
-            this.MobilZoom = _mobilZoom == true ? "1" : "0";
-            this.WebZoom = _webZoom == true ? "1" : "0";
+            this.MobilZoom = _mobilZoom ? "1" : "0";
+            this.WebZoom = _webZoom ? "1" : "0";
             this.Timeout = _timeout;
             this.SessionTimeout = _timeout;
         }
