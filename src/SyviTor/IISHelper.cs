@@ -191,13 +191,13 @@ namespace SyviTor
                 Configuration conf = srvManager.GetWebConfiguration(_website, "/" + _appname);
                 ConfigurationSection sec = conf.GetSection("appSettings");
 
-                object authenticationConfig = conf.GetSection("system.web/authentication").GetChildElement("forms").GetAttributeValue("timeout");
-                object sessionState = conf.GetSection("system.web/sessionState").GetAttributeValue("timeout");
+                object formsTimeout = conf.GetSection("system.web/authentication").GetChildElement("forms").GetAttributeValue("timeout");
+                object sessionTimeout = conf.GetSection("system.web/sessionState").GetAttributeValue("timeout");
 
                 ConfigurationElementCollection coll = sec.GetCollection();
 
-                settings.Timeout = (int)((TimeSpan)authenticationConfig).TotalMinutes;
-                settings.SessionTimeout = (int)((TimeSpan)sessionState).TotalMinutes;
+                settings.Timeout = (int)((TimeSpan)formsTimeout).TotalMinutes;
+                settings.SessionTimeout = (int)((TimeSpan)sessionTimeout).TotalMinutes;
 
                 foreach (ConfigurationElement element in coll)
                 {

@@ -178,13 +178,13 @@ namespace SyviTor
         }
         public static Version GetIISVersion()
         {
-            using (var ndpKey = Microsoft.Win32.Registry.LocalMachine
+            using (var componentskey = Microsoft.Win32.Registry.LocalMachine
                 .OpenSubKey("Software\\Microsoft\\InetStp", false))
             {
-                if (ndpKey == null)
+                if (componentskey == null)
                     return new Version(0, 0);
-                int majorVersion = (int)ndpKey.GetValue("MajorVersion", -1);
-                int minorVersion = (int)ndpKey.GetValue("MinorVersion", -1);
+                int majorVersion = (int)componentskey.GetValue("MajorVersion", -1);
+                int minorVersion = (int)componentskey.GetValue("MinorVersion", -1);
                 if (majorVersion == -1 || minorVersion == -1)
                     return new Version(0, 0);
                 return new Version(majorVersion, minorVersion);
