@@ -23,7 +23,7 @@ namespace SyviTor.Tests
 
         public UpdateServerFixture()
         {
-            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(JobTests.Dir, "UpdateServer.exe")}\" \"{Catalogue}\"") { UseShellExecute = false });
+            server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(SyviTorTests.Dir, "UpdateServer.exe")}\" \"{Catalogue}\"") { UseShellExecute = false });
             for (int i = 0; i < 50; i++)
             {
                 try
@@ -43,7 +43,7 @@ namespace SyviTor.Tests
         public void Dispose() => server.Kill();
     }
 
-    public class JobTests : IClassFixture<UpdateServerFixture>, IDisposable
+    public class SyviTorTests : IClassFixture<UpdateServerFixture>, IDisposable
     {
         internal static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
         private const string Site = "Default Web Site";
@@ -51,7 +51,7 @@ namespace SyviTor.Tests
         private readonly string appHost;
         private readonly UpdateServerFixture server;
 
-        public JobTests(UpdateServerFixture server)
+        public SyviTorTests(UpdateServerFixture server)
         {
             this.server = server;
             File.Copy(Path.Combine(Dir, "Versions.xml"), server.Catalogue, true);
